@@ -5,6 +5,7 @@ using GTA.Math;
 using GTA.Native;
 using System.Collections.Generic;
 using System.Drawing;
+using UI = GTA.UI;
 
 public class GruppeJob : Script
 {
