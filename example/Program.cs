@@ -35,14 +35,15 @@ public static class Program
                     job.RaiseTick();
                     break;
                 case "goto":
-                    Blip[] blips = World.GetAllBlips();
                     if (words.Length == 4)
                     {
                         player.Character.Position = new Vector3(Number(words[1]), Number(words[2]), Number(words[3]));
+                        break;
                     }
-                    else if (int.Parse(words[1]) <= blips.Length)
+                    Blip target = World.GetAllBlips().ElementAtOrDefault(int.Parse(words[1]) - 1);
+                    if (target != null)
                     {
-                        player.Character.Position = blips[int.Parse(words[1]) - 1].Position;
+                        player.Character.Position = target.Position;
                     }
                     else
                     {

@@ -30,7 +30,6 @@ namespace GTA
         None
     }
 
-    [Flags]
     public enum TaskThreatResponseFlags
     {
     }

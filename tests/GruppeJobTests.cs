@@ -69,15 +69,15 @@ public class GruppeJobTests
         Frame(Control.Context);
     }
 
-    private object Field(string name) => typeof(GruppeJob).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(job);
+    private static FieldInfo Field(string name) => typeof(GruppeJob).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 
     // Runs the random-event timer out, frame after frame, until the condition holds.
     private void FireEventsUntil(Func<bool> done)
     {
         for (int frame = 0; frame < 2000 && !done(); frame++)
         {
-            typeof(GruppeJob).GetField("eventStartTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(job, DateTime.MinValue);
-            typeof(GruppeJob).GetField("eventTimerActive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(job, true);
+            Field("eventStartTime").SetValue(job, DateTime.MinValue);
+            Field("eventTimerActive").SetValue(job, true);
             job.RaiseTick();
         }
         Assert.True(done());
@@ -158,8 +158,8 @@ public class GruppeJobTests
 
         Assert.Empty(World.GetAllProps());
         Assert.Equal($"Collections Made: (1/{pickups})", Tickers.Last());
-        Assert.True((bool)Field("eventTimerActive"));
-        Assert.InRange((int)Field("eventTimerMilliseconds"), 15000, 45000);
+        Assert.True((bool)Field("eventTimerActive").GetValue(job));
+        Assert.InRange((int)Field("eventTimerMilliseconds").GetValue(job), 15000, 45000);
         Assert.DoesNotContain(Markers(Frame()), marker => IsAt(marker, DepotMarker));
 
         while (PickupBlips.Length > 0)
