@@ -128,7 +128,7 @@ public class GruppeJob : Script
         float distance = playerPos.DistanceTo(missionStart);
 
         // Check if player is at the depot start marker
-        if (distance <= 2.0f)
+        if (distance <= 2.0f && !hasActiveJob)
         {
             DisplayHelpText("Press ~INPUT_CONTEXT~ to start work");
             if (Game.IsControlJustPressed(GTA.Control.Context))
@@ -228,7 +228,6 @@ public class GruppeJob : Script
                 if (elapsedMs >= eventTimerMilliseconds)
                 {
                     eventTimerActive = false;
-                    Random rnd = new Random();
                     bool eventTriggered = rnd.NextDouble() < 0.25; // 25% chance
                     if (eventTriggered)
                     {

@@ -118,6 +118,13 @@ public class GruppeJobTests
         List<object[]> markers = Markers(Frame());
         Assert.All(pickups, blip => Assert.Contains(markers, marker => IsAt(marker, blip.Position) && (int)marker[14] == 215));
         Assert.DoesNotContain(markers, marker => IsAt(marker, DepotStart));
+
+        // Context at the start again during the shift starts no second one over the first's progress.
+        CollectAndStow();
+        player.Position = DepotStart;
+        Assert.DoesNotContain("Press ~INPUT_CONTEXT~ to start work", HelpTexts(Frame(Control.Context)));
+        Assert.Single(Tickers, "Gruppe Shift Started");
+        Assert.Equal(pickups.Length - 1, PickupBlips.Length);
     }
 
     [Fact]
