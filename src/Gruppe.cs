@@ -572,12 +572,12 @@ public class GruppeJob : Script
                 Function.Call(Hash.SET_RELATIONSHIP_BETWEEN_GROUPS, 5, playerGroup, customRelationshipGroup);
 
                 // Model the chariot
-                Model vehicleModel2 = new Model(VehicleHash.Sanchez);
+                Model bikeModel = new Model(VehicleHash.Sanchez);
                 Model enemyPedModel = new Model((PedHash)653210662);
-                vehicleModel2.Request(1000);
+                bikeModel.Request(1000);
                 enemyPedModel.Request(1000);
 
-                if (vehicleModel2.IsInCdImage && vehicleModel2.IsValid && enemyPedModel.IsInCdImage && enemyPedModel.IsValid)
+                if (bikeModel.IsInCdImage && bikeModel.IsValid && enemyPedModel.IsInCdImage && enemyPedModel.IsValid)
                 {
                     for (int i = 0; i < 4; i++)
                     {
@@ -585,7 +585,7 @@ public class GruppeJob : Script
                         Vector3 horizontalOffset = anchorPos + Game.Player.Character.RightVector * (i * 3.0f);
 
                         // Spawn facing the player
-                        Vehicle enemyVehicle = World.CreateVehicle(vehicleModel2, horizontalOffset, Game.Player.Character.Heading + 180f);
+                        Vehicle enemyVehicle = World.CreateVehicle(bikeModel, horizontalOffset, Game.Player.Character.Heading + 180f);
                         spawnedEnemyVehicles.Add(enemyVehicle);
 
                         if (enemyVehicle != null && enemyVehicle.Exists())
@@ -623,7 +623,7 @@ public class GruppeJob : Script
                     }
                 }
 
-                vehicleModel2.MarkAsNoLongerNeeded();
+                bikeModel.MarkAsNoLongerNeeded();
                 enemyPedModel.MarkAsNoLongerNeeded();
 
                 break;
@@ -664,17 +664,17 @@ public class GruppeJob : Script
                 {
                     Vector3 GTAOnlinePusherCar = Game.Player.Character.Position - Game.Player.Character.ForwardVector * 20f; // 20m behind
                     Vector3 offset = GTAOnlinePusherCar + Game.Player.Character.RightVector * ((i - 1) * 3.0f); // -3, 0, +3 m to side
-                    Model vehicleModel4 = new Model(pusherVehicle);
-                    vehicleModel4.Request(1000);
+                    Model pusherModel = new Model(pusherVehicle);
+                    pusherModel.Request(1000);
 
-                    if (vehicleModel4.IsInCdImage && vehicleModel4.IsValid)
+                    if (pusherModel.IsInCdImage && pusherModel.IsValid)
                     {
                         Vector3 toPlayer = Game.Player.Character.Position - offset;
                         float heading = Function.Call<float>(Hash.GET_HEADING_FROM_VECTOR_2D, toPlayer.X, toPlayer.Y);
 
-                        Vehicle pusherVeh = World.CreateVehicle(vehicleModel4, offset, heading);
+                        Vehicle pusherVeh = World.CreateVehicle(pusherModel, offset, heading);
                         spawnedEnemyVehicles.Add(pusherVeh);
-                        vehicleModel4.MarkAsNoLongerNeeded();
+                        pusherModel.MarkAsNoLongerNeeded();
 
                         pusherVeh.Mods.PrimaryColor = pusherColors[i];
                         pusherVeh.Mods.SecondaryColor = pusherColors[i];
