@@ -272,7 +272,7 @@ public class GruppeJob : Script
 
     private void SpawnMissionVehicle()
     {
-        Vector3 spawnPosition = new Vector3(-9.296679f, -724.612f, 31.9086f); // Heliport Back
+        Vector3 spawnPosition = depotMarkerPosition; // Heliport Back
         float spawnHeading = 159.5512f; // Keep whatever heading it's given.
 
         // Ensure there isn't an existing vehicle
